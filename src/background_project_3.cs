@@ -58,6 +58,11 @@ namespace LanriTo.Pushover {
     public class Pushover {
 
         /// <summary>
+        /// Address of the Pushover message API that every SendNotification call posts to
+        /// </summary>
+        public static string ApiUrl = "https://api.pushover.net/1/messages.json";
+
+        /// <summary>
         /// Sends a Pushover push notification
         /// </summary>
         /// <param name="appToken">Appication token</param>
@@ -105,7 +110,7 @@ namespace LanriTo.Pushover {
             try {
                 using (var client = new WebClient()) {
                     // Only the request outcome is checked. The response body is ignored.
-                    client.UploadValues("https://api.pushover.net/1/messages.json", values);
+                    client.UploadValues(ApiUrl, values);
                 }
             } catch (Exception e) {
                 except = e;
@@ -150,7 +155,7 @@ namespace LanriTo.Pushover {
 
             // No sound field is sent, so the service uses its default sound.
             using (var client = new WebClient()) {
-                client.UploadValues("https://api.pushover.net/1/messages.json", values);
+                client.UploadValues(ApiUrl, values);
             }
         }
 
@@ -178,7 +183,7 @@ namespace LanriTo.Pushover {
 
             try {
                 using (var client = new WebClient()) {
-                    client.UploadValues("https://api.pushover.net/1/messages.json", values);
+                    client.UploadValues(ApiUrl, values);
                 }
             } catch (Exception e) {
                 except = e;
@@ -212,7 +217,7 @@ namespace LanriTo.Pushover {
 
             try {
                 using (var client = new WebClient()) {
-                    client.UploadValues("https://api.pushover.net/1/messages.json", values);
+                    client.UploadValues(ApiUrl, values);
                 }
             } catch (Exception e) {
                 except = e;
@@ -246,7 +251,7 @@ namespace LanriTo.Pushover {
 
             try {
                 using (var client = new WebClient()) {
-                    client.UploadValues("https://api.pushover.net/1/messages.json", values);
+                    client.UploadValues(ApiUrl, values);
                 }
             } catch (Exception e) {
                 except = e;
@@ -282,7 +287,7 @@ namespace LanriTo.Pushover {
 
             try {
                 using (var client = new WebClient()) {
-                    client.UploadValues("https://api.pushover.net/1/messages.json", values);
+                    client.UploadValues(ApiUrl, values);
                 }
             } catch (Exception e) {
                 except = e;
