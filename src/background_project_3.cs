@@ -337,7 +337,7 @@ namespace LanriTo.Pushover {
                 case PushoverSound.Persistent: return "persistent";
                 case PushoverSound.PianoBar: return "pianobar";
                 case PushoverSound.Siren: return "siren";
-                case PushoverSound.SpaceAlarm: return "spammalarm";
+                case PushoverSound.SpaceAlarm: return "spacealarm";
                 case PushoverSound.TugBoat: return "tugboat";
                 case PushoverSound.UpDown: return "updown";
                 // Values outside the defined enum members, such as a cast integer, fall back to

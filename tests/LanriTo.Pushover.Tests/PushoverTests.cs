@@ -88,6 +88,8 @@ namespace LanriTo.Pushover.Tests {
         public void SoundNamesAreTheServiceNames() {
             Assert.True(Pushover.SendNotification("app", "usr", "hello", (PushoverSound)99, out _));
             Assert.Equal("pushover", api.Received.Last()["sound"]);
+            Assert.True(Pushover.SendNotification("app", "usr", "hello", PushoverSound.SpaceAlarm, out _));
+            Assert.Equal("spacealarm", api.Received.Last()["sound"]);
         }
 
         [Fact]
